@@ -68,6 +68,7 @@ namespace Endpoint
                 return Status.Error;
             }
 
+            StatusDescription = innerText;
             return Status.Up;
         }
     }
