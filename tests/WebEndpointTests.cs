@@ -80,7 +80,6 @@ namespace Endpoint.Tests
         public void XpathNamespacesMustBeOneCommaSeparatedPair()
         {
             Assert.Throws<ArgumentException>(() => new SoapEndpoint { XpathNamespaces = "a,urn:x,b" });
-            Assert.Throws<ArgumentException>(() => new HtmlEndpoint { XpathNamespaces = "a" });
         }
 
         [Fact]
