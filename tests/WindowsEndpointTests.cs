@@ -44,11 +44,12 @@ namespace Endpoint.Tests
         [Fact]
         public void WmiEndpointJudgesFreeSpaceByThresholds()
         {
+            long size = new DriveInfo("/").TotalSize;
             var endpoint = new WmiEndpoint { ObjectQueryString = string.Format(RootDiskQuery, "FreeSpace, Size"), ResultPropertyName = "FreeSpace", MinimumThreshold = 0 };
             Assert.Equal(Status.Up, endpoint.GetStatus());
-            Assert.InRange(double.Parse(endpoint.StatusDescription), 0, new DriveInfo("/").TotalSize);
+            Assert.InRange(double.Parse(endpoint.StatusDescription), 0, size);
 
-            endpoint.MinimumThreshold = new DriveInfo("/").TotalSize + 1.0;
+            endpoint.MinimumThreshold = size + 1.0;
             Assert.Equal(Status.Error, endpoint.GetStatus());
             Assert.Contains("was less then threshold", endpoint.StatusDescription);
 
