@@ -129,9 +129,9 @@ namespace Endpoint
             }
 
             ManagementObject result = null;
-            foreach (ManagementObject forReturn in queryCollection)
+            foreach (ManagementObject managementObject in queryCollection)
             {
-                result = forReturn;
+                result = managementObject;
                 break;
             }
 
